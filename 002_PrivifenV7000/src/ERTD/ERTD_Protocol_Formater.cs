@@ -869,8 +869,8 @@ namespace Privifen.V7000.ERTD
             // with a leading space rather than a zero.
             var header = string.Format(CultureInfo.InvariantCulture, "{0,2:d}", Convert.ToInt32(framerate));
 
-            // The timecode goes out with the UTF-8 framer under the ErtdCmdSendData number.
-            return ErtdFormatUtf8Cmd(ErtdCmds.ErtdCmdSendData, header, timecode);
+            // The timecode goes out with the UTF-8 framer under the ErtdCmdTimecode number.
+            return ErtdFormatUtf8Cmd(ErtdCmds.ErtdCmdTimecode, header, timecode);
         }
 
 
@@ -1601,6 +1601,7 @@ namespace Privifen.V7000.ERTD
 
             // The label is restored under the same "CommandLabel" key that GetObjectData writes.
             this.CmdLabel = (char)info.GetValue("CommandLabel", typeof(char));
+            SetPacketLength = true;
         }
 
         /// <summary>

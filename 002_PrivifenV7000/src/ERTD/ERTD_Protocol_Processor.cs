@@ -8,7 +8,6 @@ namespace Privifen.V7000.ERTD
     using System.Text;
     using System.Xml;
     using System.Xml.Serialization;
-    using Privifen.Utilities;
 
 	[Serializable]
 	public class ERTD_Protocol_Processor : Base_Protocol_Processor, ISerializable
@@ -72,6 +71,7 @@ namespace Privifen.V7000.ERTD
 					else
 					{
 						var item = _dataDictionary[source];
+						item.LastUsedTime = DateTime.Now;
 						return item;
 					}
 				}
@@ -713,9 +713,9 @@ namespace Privifen.V7000.ERTD
             evtArgs.DestinationFile.Filename = Encoding.GetString(RxData, temppos + 1 + Length, Length).Trim();
             evtArgs.DestinationFile.FrameNumber = GetUInt(RxData, temppos + 1 + (Length * 2), 4);
 
-            // temppos now points at the delete flag, just past the destination's library and file
-            // name fields. Its four frame digits are skipped by this step.
-            temppos += (1 + (Length * 2));
+            // temppos now points at the delete flag, just past the destination's drive, library,
+            // file name and four frame digits.
+            temppos += (1 + (Length * 2) + 4);
 
 			evtArgs.DeleteExistingDestinationSequence = SafeConvert.ToBool(Encoding.GetString(RxData, temppos, 1));
 			
@@ -1445,6 +1445,10 @@ namespace Privifen.V7000.ERTD
        { 
 			if (info == null)
 				throw new ArgumentNullException("info");
+			base.Source				= String.Empty;
+            _ErtdCmd                = ERTD_Protocol_Formater.ErtdCmds.ErtdCmdNull;
+			CheckPacketLength		= true;
+			CleanupTimespan			= defaultCleanupTimespan;
 	   }
 
         // The GetObjectData is called when serializing this object.  The

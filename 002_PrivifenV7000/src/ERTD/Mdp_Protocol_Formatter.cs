@@ -278,9 +278,9 @@ namespace Privifen.V7000.ERTD
                 {
                     buffeto.Add(0x00);
                 }
-                // Stops at 255 encoded digits; with the control byte added the payload can reach
-                // 256 bytes, which is more than the length byte in FormatMdpData can hold.
-                if (!(buffeto.Count < 0xFF))
+                // Stops at 254 encoded digits, so with the control byte the payload is at most
+                // 255 bytes, which fits the length byte in FormatMdpData.
+                if (!(buffeto.Count < 0xFE))
                 {
                     break;
                 }
@@ -347,13 +347,13 @@ namespace Privifen.V7000.ERTD
             else if (dimmingControl == DimmingControl.ManualBright)
             {
                 this.autoDimming = false;
-                // Level 15 is the table's "Bright" end of the sign's range.
-                this.dimmingLevel = 15;
+                // Level 0 is the table's "Bright" end of the sign's range.
+                this.dimmingLevel = 0;
             }
             else if (dimmingControl == DimmingControl.ManualDim)
             {
                 this.autoDimming = false;
-                this.dimmingLevel = 0;
+                this.dimmingLevel = 15;
             }
             else
             {
