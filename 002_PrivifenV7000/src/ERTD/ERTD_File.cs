@@ -349,7 +349,7 @@ namespace Privifen.V7000.ERTD
                         else
                         {
                             string directory = System.IO.Path.GetDirectoryName(this.FilePath.LocalPath);
-                            if (this.FilePath.IsFile && Directory.Exists(directory))
+                            if (this.FilePath.IsFile)
                             {
                                 watcher = new FileSystemWatcher(directory, System.IO.Path.GetFileName(this.FilePath.LocalPath));
                                 DirectoryExists = true;
@@ -816,8 +816,9 @@ namespace Privifen.V7000.ERTD
         protected internal override void ReceiveErtd(byte[] ertdBuffer, int start, int count, string source)
         {
             // Clears the processor state before each delivery, because every read holds the whole
-            // file rather than a stream fragment.
-            fileRTD.Clear();
+            // file rather than a stream fragment. A cloned or XML-read link keeps its deserialized
+            // processor instead of fileRTD, so that one is cleared.
+            (ErtdProtocolProcessor as FileRTD_Protocol_Processor ?? fileRTD).Clear();
             base.ReceiveErtd(ertdBuffer, start, count, source);
         }
         private delegate void Action();

@@ -240,7 +240,7 @@ namespace Privifen.V7000.ERTD
             // Use the info.GetValue calls to retrieve the
             //  values from the serialization stream.
 
-            this._ipAddressMulticast = (IPAddress)info.GetValue("AddressMulticast", typeof(IPAddress));
+            this._ipAddressMulticast = IPAddress.Parse((string)info.GetValue("AddressMulticast", typeof(string)));
         }
 
         [System.Security.Permissions.SecurityPermission(System.Security.Permissions.SecurityAction.Demand,
@@ -254,10 +254,10 @@ namespace Privifen.V7000.ERTD
 
             // Multicast Client Properties.
             info.AddValue("Port", this.Port, typeof(int));
-            // These entries repeat values the base class may already write; if the names clash,
-            // AddValue throws.
+            // These entries repeat values that ERTD_UDP writes under its own "Udp" keys, so the
+            // names do not clash.
             info.AddValue("AddressBind", this.AddressBind, typeof(string));
-            info.AddValue("AddressMulticast", this._ipAddressMulticast, typeof(IPAddress));
+            info.AddValue("AddressMulticast", this._ipAddressMulticast.ToString(), typeof(string));
             info.AddValue("AddressSend", this.AddressSend, typeof(string));
             info.AddValue("RxBufferSize", this.RxBufferSize, typeof(int));
 
