@@ -370,9 +370,11 @@ namespace Privifen.V7000.ERTD
                 throw new ArgumentNullException("info");
 
             portName = (string)info.GetValue("Name", typeof(string));
-            pbus = (PBus_Udp)info.GetValue("PBus", typeof(PBus_Udp));
+            pbus = (PBus_BaseTransport)info.GetValue("PBus", typeof(PBus_BaseTransport));
             InputAddress = (int)info.GetValue("InputAddress", typeof(int));
             OutputAddressMask = (int)info.GetValue("OutputAddressMask", typeof(int));
+
+            Initialize();
         }
 
         /// <summary>

@@ -1,5 +1,4 @@
 using System;
-using Privifen.Base;
 
 namespace Privifen.V7000.GPIO
 {
