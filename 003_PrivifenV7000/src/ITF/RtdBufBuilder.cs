@@ -133,7 +133,7 @@ namespace Privifen.V7000.ITF
                         newText = data.Substring(0, item.Length);
                     }
                 }
-                else if (justify.Equals("C"))
+                else if (justify.Equals("C", StringComparison.OrdinalIgnoreCase))
                 {
                     if (data.Length < item.Length)
                     {

@@ -140,8 +140,8 @@ namespace Privifen.V7000.StatsInterface
                 if (values.Length > 0)
                 {
                     Formats[i].Name = values[0];
-                    // Save writes a trailing tab, so a reloaded line ends with one empty element;
-                    // it becomes an extra field with an empty name.
+                    // Save writes a trailing tab, but reading drops it, so a reloaded line holds
+                    // just the name and the saved fields.
                     Formats[i].Fields = new V7K_SII_Format_Field[values.Length - 1];
                     for (int j = 0; j < values.Length - 1; j++)
                     {
