@@ -205,7 +205,7 @@ namespace Privifen.V7000.ERTD
         /// Shutdown makes the close graceful; closing a socket with a read pending would otherwise
         /// reset the connection. A socket that is not connected has nothing to shut down.
         /// </summary>
-        private static void CloseGracefully(Socket socket)
+        internal static void CloseGracefully(Socket socket)
         {
             try
             {

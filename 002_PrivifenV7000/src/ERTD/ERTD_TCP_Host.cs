@@ -259,25 +259,9 @@ namespace Privifen.V7000.ERTD
                     socket.Close();
                 }
                 foreach (Socket connection in connections)
-                    CloseGracefully(connection);
+                    ERTD_TCP.CloseGracefully(connection);
                 connections.Clear();
             }
-        }
-
-        /// <summary>
-        /// Shutdown makes the close graceful; closing a socket with a read pending would otherwise
-        /// reset the connection. A socket that is not connected has nothing to shut down.
-        /// </summary>
-        private static void CloseGracefully(Socket socket)
-        {
-            try
-            {
-                socket.Shutdown(SocketShutdown.Both);
-            }
-            catch (SocketException)
-            {
-            }
-            socket.Close();
         }
 
         #endregion
