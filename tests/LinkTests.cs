@@ -33,7 +33,7 @@ namespace Privifen.V7000.Tests
                     return new ERTD_Base[] { new ERTD_UDP(port) { AddressBind = "127.0.0.1" },
                         new ERTD_UDP(port) { AddressBind = "127.0.0.2", AddressSend = "127.0.0.1" } };
                 case "multicast":
-                    return new ERTD_Base[] { new ERTD_MulticastClient(port) { AddressMulticast = "239.1.2.3" },
+                    return new ERTD_Base[] { new ERTD_MulticastClient(port) { AddressMulticast = "239.1.2.3", MulticastTimeToLive = 3 },
                         new ERTD_MulticastHost { Port = port, AddressMulticast = "239.1.2.3" } };
                 case "tcp":
                     return new ERTD_Base[] { new ERTD_TCP_Host { AddressBind = "127.0.0.1", Port = port },
@@ -99,6 +99,8 @@ namespace Privifen.V7000.Tests
                         var copy = (ERTD_Base)links[i].Clone();
                         Assert.IsType(links[i].GetType(), copy);
                         Assert.Equal(links[i], copy);
+                        if (copy is ERTD_MulticastClient client)
+                            Assert.Equal(3, client.MulticastTimeToLive);
                         links[i] = copy;
                     }
                 }

@@ -47,7 +47,16 @@ namespace Privifen.V7000.ERTD
         private System.Threading.Timer timer = null;
         [NonSerialized]
         [XmlIgnore]
-        private FileRTD_Protocol_Processor fileRTD = new FileRTD_Protocol_Processor();
+        private FileRTD_Protocol_Processor _fileRTD = new FileRTD_Protocol_Processor();
+        /// <summary>
+        /// The processor the text settings and the BOM switch go to: the link's
+        /// ErtdProtocolProcessor when that is a FileRTD_Protocol_Processor, as after Clone or an
+        /// XML read, else the link's own one.
+        /// </summary>
+        private FileRTD_Protocol_Processor fileRTD
+        {
+            get { return ErtdProtocolProcessor as FileRTD_Protocol_Processor ?? _fileRTD; }
+        }
 
         [NonSerialized]
         [XmlIgnore]
@@ -816,9 +825,8 @@ namespace Privifen.V7000.ERTD
         protected internal override void ReceiveErtd(byte[] ertdBuffer, int start, int count, string source)
         {
             // Clears the processor state before each delivery, because every read holds the whole
-            // file rather than a stream fragment. A cloned or XML-read link keeps its deserialized
-            // processor instead of fileRTD, so that one is cleared.
-            (ErtdProtocolProcessor as FileRTD_Protocol_Processor ?? fileRTD).Clear();
+            // file rather than a stream fragment.
+            fileRTD.Clear();
             base.ReceiveErtd(ertdBuffer, start, count, source);
         }
         private delegate void Action();
@@ -995,8 +1003,8 @@ namespace Privifen.V7000.ERTD
         }
 
         /// <summary>
-        /// Restores only the fields GetObjectData writes. TextEncoding and ReOpenOnError keep the
-        /// defaults set by the field initializers and are not recovered.
+        /// Restores only the fields GetObjectData writes. TextEncoding is the deserialized
+        /// processor's; ReOpenOnError is not recovered.
         /// </summary>
         protected ERTD_File(SerializationInfo info, StreamingContext context)
             : base(info, context)

@@ -241,6 +241,7 @@ namespace Privifen.V7000.ERTD
             //  values from the serialization stream.
 
             this._ipAddressMulticast = IPAddress.Parse((string)info.GetValue("AddressMulticast", typeof(string)));
+            this.multicastTimeToLive = (int)info.GetValue("MulticastTimeToLive", typeof(int));
         }
 
         [System.Security.Permissions.SecurityPermission(System.Security.Permissions.SecurityAction.Demand,
