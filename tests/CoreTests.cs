@@ -226,6 +226,31 @@ namespace Privifen.V7000.Tests
             }
         }
 
+        /// <summary>A throwing handler is reported, and the worker goes on to the next packet.</summary>
+        [Fact]
+        public void ReceiveHandlerExceptionIsReportedAndNextPacketStillArrives()
+        {
+            var sender = new ERTD_Base();
+            var packets = new List<byte[]>();
+            sender.TxDataEvent += (s, e) => packets.Add(e.Data);
+            sender.SendBlank(1);
+            sender.SendBlank(2);
+
+            using (var link = new QueueLink())
+            using (var done = new ManualResetEventSlim())
+            {
+                int calls = 0;
+                Exception reported = null;
+                link.RxDataEvent += (s, e) => { if (Interlocked.Increment(ref calls) == 1) throw new InvalidOperationException("handler"); };
+                link.ThreadPoolExceptionEvent += (s, e) => reported = e.Exception;
+                link.ErtdProtocolProcessor.EventBlankSign += (s, e) => done.Set();
+                link.Receive(packets[0], 0, packets[0].Length, "peer");
+                link.Receive(packets[1], 0, packets[1].Length, "peer");
+                Assert.True(done.Wait(TestWait.Timeout));
+                Assert.Equal("handler", reported.Message);
+            }
+        }
+
         #endregion
 
         #region Loggers

@@ -46,10 +46,8 @@ namespace Privifen.V7000.ERTD
         public LoggerBase Logger
         {
             get { return this.logger; }
-            // The new logger is accepted only while the current one is non-null. A null passed in
-            // is stored, and after that every later assignment is ignored, so the logger cannot be
-            // replaced again.
-            set { if (this.logger != null) this.logger = value; }
+            // A null passed in is ignored, so the logger stays usable and can still be replaced.
+            set { if (value != null) this.logger = value; }
         }
 
         /// <summary>
@@ -338,22 +336,20 @@ namespace Privifen.V7000.ERTD
         #endregion
 
         /// <summary>
-        /// Any two formatters compare equal, even of different derived types, because no state is
-        /// compared. A null or non-formatter argument returns false.
+        /// Equality depends only on the exact runtime type, since no state is compared. A null
+        /// argument or one of another type returns false.
         /// </summary>
         public override bool Equals(object obj)
         {
             Base_Protocol_Formatter formatter = obj as Base_Protocol_Formatter;
-            if (formatter == null)
+            if (formatter == null || this.GetType() != formatter.GetType())
                 return false;
             return true;
         }
         public override int GetHashCode()
         {
-            // This keeps the reference-based hash. Two formatters that Equals calls equal can
-            // still have different hashes, so hashed collections will not treat them as the same
-            // key.
-            return base.GetHashCode();
+            // The type's hash, so formatters that Equals calls equal hash alike.
+            return this.GetType().GetHashCode();
         }
 
         #region ISerializable Members

@@ -63,9 +63,8 @@ namespace Privifen.V7000.ERTD
         public LoggerBase Logger
         {
             get { return this.logger; }
-            // The same rule applies here: once the logger is set to null, later assignments are
-            // ignored and the logger stays null.
-            set { if (this.logger != null) this.logger = value; }
+            // The same rule applies here: a null passed in is ignored, so the logger stays usable.
+            set { if (value != null) this.logger = value; }
         }
 
         /// <summary>
@@ -756,9 +755,8 @@ namespace Privifen.V7000.ERTD
         }
         public override int GetHashCode()
         {
-            // This keeps the reference-based hash, so objects that are equal by type can still
-            // hash differently.
-            return base.GetHashCode();
+            // The type's hash, so processors that are equal by type hash alike.
+            return this.GetType().GetHashCode();
         }
 
         #region ISerializable Members

@@ -240,12 +240,14 @@ namespace Privifen.V7000.ERTD
         public virtual void Close()
         {
             // The field is cleared under the receive-list lock before the handle is closed. The
-            // worker and QueueReceiveErtd then see null instead of a closed handle.
+            // worker and QueueReceiveErtd then see null instead of a closed handle. A set event
+            // belongs to a worker that is still draining the list; it is left to that worker, which
+            // resets it, so data queued after Close does not start a second worker beside it.
             OnPortStateChanged(ErtdPortState.Closing, this.ToString());
             lock (rxDataList)
             {
                 var handle = rxThreadRunning;
-                if (handle != null)
+                if (handle != null && !handle.WaitOne(0, false))
                 {
                     rxThreadRunning = null;
                     handle.Close();
@@ -285,8 +287,8 @@ namespace Privifen.V7000.ERTD
             {
                 rxDataList.Add(rargs);
 
-                // Close leaves the field null, so data that arrives after Close still gets a
-                // working event and is processed.
+                // Close leaves the field null, or set while a worker still drains the list, so
+                // data that arrives after Close still gets a working event and is processed.
                 if (rxThreadRunning == null)
                     rxThreadRunning = new ManualResetEvent(false);
                 if (!rxThreadRunning.WaitOne(0, false))
@@ -330,7 +332,16 @@ namespace Privifen.V7000.ERTD
                     rargs = ertd.rxDataList[0];
                     ertd.rxDataList.RemoveAt(0);
                 }
-                ertd.ReceiveErtd(rargs.ErtdBuffer, rargs.Start, rargs.Count, rargs.Source);
+                // A throwing handler or processor is reported through ThreadPoolExceptionEvent, so
+                // it neither ends the process nor stops this worker before the list is drained.
+                try
+                {
+                    ertd.ReceiveErtd(rargs.ErtdBuffer, rargs.Start, rargs.Count, rargs.Source);
+                }
+                catch (Exception ex)
+                {
+                    ertd.OnThreadPoolException(ex);
+                }
             } while (true);
         }
 
@@ -807,13 +818,17 @@ namespace Privifen.V7000.ERTD
         {
             if (disposing)
             {
-                // Same release as in Close, but without the receive-list lock.
-                var handle = rxThreadRunning;
-                if (handle != null)
+                // Same release as in Close, under the same receive-list lock, so the worker and
+                // QueueReceiveErtd see null instead of a closed handle.
+                lock (rxDataList)
                 {
-                    rxThreadRunning = null;
-                    handle.Close();
-                }         
+                    var handle = rxThreadRunning;
+                    if (handle != null)
+                    {
+                        rxThreadRunning = null;
+                        handle.Close();
+                    }
+                }
             }
         }
 

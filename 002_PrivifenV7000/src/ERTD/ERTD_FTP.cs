@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Net;
 using System.Net.Cache;
 using System.Runtime.Serialization;
@@ -12,6 +13,14 @@ namespace Privifen.V7000.ERTD
     public class ERTD_FTP : ERTD_File, ISerializable
     {
         #region Private Variables
+
+        /// <summary>
+        /// The upload queued last. Each new upload runs after it, so uploads reach the server in
+        /// the order they were written and an older one cannot overwrite a newer one. Writes are
+        /// queued under ERTD_File's write lock.
+        /// </summary>
+        [NonSerialized]
+        private Task uploads = Task.CompletedTask;
 
         #endregion
 
@@ -62,7 +71,7 @@ namespace Privifen.V7000.ERTD
 
             // Destination file format: ftp://ftp.yourdomain.tld/path/to/file/filename.*
 
-            ThreadPool.QueueUserWorkItem((state) =>
+            uploads = uploads.ContinueWith((state) =>
             {
                 try
                 {
@@ -116,7 +125,7 @@ namespace Privifen.V7000.ERTD
                     // handler receives only the exception.
                     OnThreadPoolException(err);
                 }
-            });
+            }, TaskScheduler.Default);
         }
 
         /// <summary>
@@ -133,7 +142,7 @@ namespace Privifen.V7000.ERTD
 
             // Destination file format: ftp://ftp.yourdomain.tld/path/to/file/filename.*
 
-            ThreadPool.QueueUserWorkItem((state) =>
+            uploads = uploads.ContinueWith((state) =>
             {
                 try
                 {
@@ -182,7 +191,7 @@ namespace Privifen.V7000.ERTD
                     OnError(strExceptionMessage);
                     OnThreadPoolException(err);
                 }
-            });
+            }, TaskScheduler.Default);
         }
 
         /// <summary>
@@ -283,7 +292,7 @@ namespace Privifen.V7000.ERTD
         /// </summary>
         public override int GetHashCode()
         {
-            return this.FilePath.GetHashCode() ^
+            return (this.FilePath == null ? 0 : this.FilePath.GetHashCode()) ^
                 Convert.ToInt32(this.ReadingFile) ^
                 this.RefreshRate ^
                 this.Separator ^

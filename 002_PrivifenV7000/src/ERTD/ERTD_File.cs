@@ -512,7 +512,8 @@ namespace Privifen.V7000.ERTD
         }
         public override int GetHashCode()
         {
-            return FilePath.GetHashCode() ^
+            // A link with no path yet hashes its path as 0, as Equals also accepts a null path.
+            return (FilePath == null ? 0 : FilePath.GetHashCode()) ^
                 Convert.ToInt32(ReadingFile) ^
                 RefreshRate ^
                 Separator ^
@@ -613,8 +614,9 @@ namespace Privifen.V7000.ERTD
             {
                 if (stringBuffer.Length >= (off + data.Length))
                 {
-                    // An identical overwrite returns without writing or changing lastWriteWasText.
-                    if (data.Equals(stringBuffer.Substring(off, data.Length)))
+                    // An identical overwrite returns without writing or changing lastWriteWasText,
+                    // unless bytes were written since, which replaced the text in the file.
+                    if (lastWriteWasText && data.Equals(stringBuffer.Substring(off, data.Length)))
                         return;
                     data += stringBuffer.Substring(off + data.Length);
                 }

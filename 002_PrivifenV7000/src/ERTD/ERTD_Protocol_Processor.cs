@@ -221,7 +221,8 @@ namespace Privifen.V7000.ERTD
         public void Clear()
         {
 			var item = SourceRxData;
-			lock (item)
+			// The same lock as AddRxData, so a clear cannot run in the middle of an append.
+			lock (syncObject)
 			{
 				item.Data.Clear();
 				item.PacketLength = 0;
@@ -234,13 +235,17 @@ namespace Privifen.V7000.ERTD
 		/// </summary>
 		public void DataCleanup()
 		{
-			CleanupDataDictionary();
-			foreach (var dictionaryItem in _dataDictionary)
+			// The same lock as AddRxData, so no source is added or appended to meanwhile.
+			lock (syncObject)
 			{
-				if (dictionaryItem.Value.Data.Count + 1 > maxDataSize)
+				CleanupDataDictionary();
+				foreach (var dictionaryItem in _dataDictionary)
 				{
-					Logger.LogWarning(string.Format("Recieved data size from {1} has grew to {0} bytes and has been cleared.", dictionaryItem.Value.Data.Count, dictionaryItem.Key));
-					dictionaryItem.Value.Data.Clear();
+					if (dictionaryItem.Value.Data.Count + 1 > maxDataSize)
+					{
+						Logger.LogWarning(string.Format("Recieved data size from {1} has grew to {0} bytes and has been cleared.", dictionaryItem.Value.Data.Count, dictionaryItem.Key));
+						dictionaryItem.Value.Data.Clear();
+					}
 				}
 			}
 		}
@@ -813,7 +818,7 @@ namespace Privifen.V7000.ERTD
             ErrorCodes retCode = ErrorCodes.ErtdError_OK;
 
             //Make sure at least we have the basic components
-            if (RxData.Length < 30) return ErrorCodes.ErtdError_InvalidCommand;
+            if (RxData.Length < 21) return ErrorCodes.ErtdError_InvalidCommand;
             ErtdWindowArgs evtArgs  = new ErtdWindowArgs();
             evtArgs.Source          = Source;
             evtArgs.CommandID       = _CommandID;

@@ -141,9 +141,13 @@ namespace Privifen.V7000.ERTD
                 else
                     sb = new StringBuilder();
 
-                foreach (StringBuilder line in _fileData)
+                // The same lock as the adders, so no line is added or changed while it is read.
+                lock (this.syncObject)
                 {
-                    sb.Append(line);
+                    foreach (StringBuilder line in _fileData)
+                    {
+                        sb.Append(line);
+                    }
                 }
 
                 return sb.ToString();
@@ -160,9 +164,12 @@ namespace Privifen.V7000.ERTD
         /// </summary>
         public void Clear()
         {
-            _fileData.Clear();
-            _currentLine = 0;
-            _fileData.Add(new StringBuilder(this.LineLength));
+            lock (this.syncObject)
+            {
+                _fileData.Clear();
+                _currentLine = 0;
+                _fileData.Add(new StringBuilder(this.LineLength));
+            }
         }
 
         public void AddRxData(string rxData, string source)
@@ -285,9 +292,8 @@ namespace Privifen.V7000.ERTD
 
         public override int GetHashCode()
         {
-            // Uses the list reference, so two processors that are equal under Equals can still
-            // give different hash codes.
-            return _currentLine ^ _fileData.GetHashCode();
+            // Uses the buffered text, as Equals does, so equal processors hash alike.
+            return _currentLine ^ this.DataBuffer.GetHashCode();
         }
 
         #endregion
