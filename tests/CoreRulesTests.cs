@@ -2,6 +2,7 @@
 #pragma warning disable CA1416
 using System;
 using System.Drawing.Imaging;
+using System.Globalization;
 using Xunit;
 
 namespace Privifen.V7000.Tests
@@ -69,6 +70,25 @@ namespace Privifen.V7000.Tests
             }
         }
 
+        /// <summary>A decimal comma in the machine culture must not turn 1.5 into 15.</summary>
+        [Fact]
+        public void IntegerConvertersIgnoreACommaDecimalCulture()
+        {
+            CultureInfo saved = CultureInfo.CurrentCulture;
+            try
+            {
+                CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+                foreach (string kind in new[] { "Int16", "Int32", "Int64", "UInt16", "UInt32" })
+                {
+                    Assert.Equal(7, ConvertAs(kind, 1.5));
+                }
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = saved;
+            }
+        }
+
         [Theory]
         [InlineData(null, "1970-01-07")]
         [InlineData(" ", "1970-01-07")]
@@ -80,11 +100,11 @@ namespace Privifen.V7000.Tests
         }
 
         [Fact]
-        public void ToGuidGivesEmptyForBlanksAndThrowsOnBadText()
+        public void ToGuidGivesEmptyForBlanksAndBadText()
         {
             Assert.Equal(Guid.Empty, SafeConvert.ToGuid(" "));
             Assert.Equal(Guid.Empty, SafeConvert.ToGuid(DBNull.Value));
-            Assert.Throws<FormatException>(() => SafeConvert.ToGuid("not a guid"));
+            Assert.Equal(Guid.Empty, SafeConvert.ToGuid("not a guid"));
         }
 
         #endregion
@@ -111,7 +131,7 @@ namespace Privifen.V7000.Tests
         [InlineData(V7_SIGN_COLOR.Tri256Color, "TP")]
         [InlineData(V7_SIGN_COLOR.RGB4KColor, "RP")]
         [InlineData(V7_SIGN_COLOR.RGB16MDibColor, "R")]
-        [InlineData(V7_SIGN_COLOR.RGB1BDibColor, "P")]
+        [InlineData(V7_SIGN_COLOR.RGB1BDibColor, "R")]
         [InlineData(V7_SIGN_COLOR.Mono256DibColor, "")]
         [InlineData(V7_SIGN_COLOR.YCbCr422Color, "YP")]
         [InlineData((V7_SIGN_COLOR)99, "P")]
@@ -147,6 +167,7 @@ namespace Privifen.V7000.Tests
         [InlineData("rgb16m", V7_SIGN_COLOR.RGB16MColor, "RGB16M")]
         [InlineData("Quad16", V7_SIGN_COLOR.QuadColor, "Quad16")]
         [InlineData("MONO256B", V7_SIGN_COLOR.Mono256DibColor, "Mono256B")]
+        [InlineData("ycbcr422", V7_SIGN_COLOR.YCbCr422Color, "YCbCr422")]
         public void ColorTechStringsMapBothWaysIgnoringCase(string text, V7_SIGN_COLOR color, string canonical)
         {
             Assert.Equal(color, V7ColorTech.GetColorFromString(text));
@@ -192,12 +213,12 @@ namespace Privifen.V7000.Tests
         }
 
         [Theory]
-        [InlineData(3u, 3u, 4u, 4u)]
-        [InlineData(7u, 7u, 8u, 8u)]
+        [InlineData(3u, 7u, 8u, 16u)]
+        [InlineData(7u, 7u, 8u, 16u)]
         [InlineData(16u, 16u, 16u, 16u)]
         [InlineData(17u, 17u, 18u, 20u)]
         [InlineData(uint.MaxValue, uint.MaxValue, 0u, 0u)]
-        public void GetValidSizesRoundUpAndWrapAtMaximum(uint n, uint dibRows, uint pagedRows, uint columns)
+        public void GetValidSizesRaiseToMinimumRoundUpAndWrapAtMaximum(uint n, uint dibRows, uint pagedRows, uint columns)
         {
             Assert.Equal((dibRows, pagedRows, columns, columns),
                          (V7Constants.GetValidDibRows(n), V7Constants.GetValidPagedRows(n),

@@ -359,8 +359,7 @@ namespace Privifen.V7000
 		/// <returns>Value converted into a <c>Guid</c>.</returns>
 		public static Guid ToGuid( object value )
 		{
-			// This method has no try block. Text that is not in a Guid format makes the Guid
-			// constructor throw to the caller.
+			// Text that is not in a Guid format returns Guid.Empty, as blanks do.
 			if ( value == null || value is DBNull ) {
 				return Guid.Empty;
 			}
@@ -368,7 +367,8 @@ namespace Privifen.V7000
 				return Guid.Empty;
 			}
 
-			return new Guid( value.ToString() );
+			Guid result;
+			return Guid.TryParse( value.ToString(), out result ) ? result : Guid.Empty;
 		}
 
 		#endregion  ToGuid
@@ -435,8 +435,9 @@ namespace Privifen.V7000
 					return defaultValue;
 				}
 				if ( value is IConvertible ) {
-					// For a bool or a number, the text comes from the current culture's ToString.
-					string strValue = value.ToString();
+					// Invariant formatting, as in ToInt32, keeps a decimal comma from being stripped
+					// as a grouping symbol.
+					string strValue = ( ( IConvertible ) value ).ToString( CultureInfo.InvariantCulture );
 					// Symbols are stripped as in ToDecimal, so "1,200" gives 1200.
 					strValue = strValue.Replace( ",", string.Empty );
 					strValue = strValue.Replace( "#", string.Empty );
@@ -642,8 +643,9 @@ namespace Privifen.V7000
 					return defaultValue;
 				}
 				if ( value is IConvertible ) {
-					// Unlike ToInt32 and ToUInt32, this uses the current culture's ToString.
-					string strValue = value.ToString();
+					// Invariant formatting, as in ToInt32 and ToUInt32, keeps the separators stable
+					// across machine cultures.
+					string strValue = ( ( IConvertible ) value ).ToString( CultureInfo.InvariantCulture );
 					strValue = strValue.Replace( ",", string.Empty );
 					strValue = strValue.Replace( "#", string.Empty );
 					strValue = strValue.Replace( "$", string.Empty );
@@ -782,7 +784,7 @@ namespace Privifen.V7000
 					return defaultValue;
 				}
 				if ( value is IConvertible ) {
-					string strValue = value.ToString();
+					string strValue = ( ( IConvertible ) value ).ToString( CultureInfo.InvariantCulture );
 					strValue = strValue.Replace( ",", string.Empty );
 					strValue = strValue.Replace( "#", string.Empty );
 					strValue = strValue.Replace( "$", string.Empty );

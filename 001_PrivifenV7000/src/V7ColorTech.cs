@@ -84,6 +84,7 @@ namespace Privifen.V7000
 					type == V7_SIGN_COLOR.RGB16MColor ||
 					type == V7_SIGN_COLOR.RGB32KDibColor ||
 					type == V7_SIGN_COLOR.RGB16MDibColor ||
+					type == V7_SIGN_COLOR.RGB1BDibColor ||
 					type == V7_SIGN_COLOR.RGB16MDibColorAlpha ||
 					type == V7_SIGN_COLOR.RGB64KDibColor);
 		}
@@ -133,9 +134,10 @@ namespace Privifen.V7000
 		public static bool IsPagedColorSign(V7_SIGN_COLOR type)
 		{
 			// The test is a negation. Every value not in the DIB list counts as paged, including
-			// RGB1BDibColor, YCbCr422Color and out-of-range values.
+			// YCbCr422Color and out-of-range values.
 			return (!(type == V7_SIGN_COLOR.RGB32KDibColor ||
 					  type == V7_SIGN_COLOR.RGB16MDibColor ||
+					  type == V7_SIGN_COLOR.RGB1BDibColor ||
 					  type == V7_SIGN_COLOR.RGB16MDibColorAlpha ||
 					  type == V7_SIGN_COLOR.RGB64KDibColor ||
 					  type == V7_SIGN_COLOR.Mono256DibColor));
@@ -244,8 +246,8 @@ namespace Privifen.V7000
 		public static string ColorTechString(V7_SIGN_COLOR ColorTech)
 		{
 			// The enum's numeric value is used directly as the table index, so the table order
-			// must match the enum numbering. A value past the end of the table throws
-			// IndexOutOfRangeException.
+			// must match the enum numbering. The table names every colour below Maximum; Maximum
+			// or any other value past the end of the table throws IndexOutOfRangeException.
 			int color = Convert.ToInt32(ColorTech, System.Globalization.CultureInfo.InvariantCulture);
 			return V7_COLOR_STR_LUT[color];
 		}
@@ -302,7 +304,8 @@ namespace Privifen.V7000
 				/* V7_SIGN_COLOR_RGB1BB      */  "RGB1BB",
 				/* V7_SIGN_COLOR_RGB16MAB    */  "RGB16MAB",
 				/* V7_SIGN_COLOR_RG64KB      */  "RG64KB",
-				/* V7_SIGN_COLOR_MONO256B    */  "Mono256B"
+				/* V7_SIGN_COLOR_MONO256B    */  "Mono256B",
+				/* V7_SIGN_COLOR_YCBCR422    */  "YCbCr422"
 			};
 	}
 

@@ -335,9 +335,9 @@ namespace Privifen.V7000
 		/// <returns>Always returns a valid Dib Row</returns>
 		public static UInt32 GetValidDibRows(UInt32 rows)
 		{
-			// Dividing by 1 returns the input unchanged. The result is not raised to MinimumRows,
-			// so 3 stays 3.
-			return rows/V7Constants.BaseDIBRows;
+			// Counts below MinimumRows are raised to it, so 3 gives 7. Dividing by 1 returns any
+			// other count unchanged.
+			return Math.Max( rows, V7Constants.MinimumRows )/V7Constants.BaseDIBRows;
 		}
 
 		/// <summary>
@@ -348,8 +348,8 @@ namespace Privifen.V7000
 		public static UInt32 GetValidDibColumns(UInt32 columns)
 		{
 			// This rounds up to the next multiple of 4. For example, 17 gives 20 and 16 stays 16.
-			// It is not raised to MinimumColumns, so 5 gives 8.
-			return ((columns + (V7Constants.BaseDIBColumns - 1))/
+			// Counts below MinimumColumns are raised to it first, so 5 gives 16.
+			return ((Math.Max( columns, V7Constants.MinimumColumns ) + (V7Constants.BaseDIBColumns - 1))/
 					V7Constants.BaseDIBColumns) * V7Constants.BaseDIBColumns;
 		}
 
@@ -361,9 +361,9 @@ namespace Privifen.V7000
 		public static UInt32 GetValidPagedRows(UInt32 rows)
 		{
 			// This rounds up to an even number. For example, 7 gives 8, even though
-			// IsValidPagedRows accepts 7. The uint arithmetic is unchecked, so 4294967295 wraps to
-			// 0.
-			uint bumperRows = (rows + (V7Constants.BasePagedRows - 1))/
+			// IsValidPagedRows accepts 7. Counts below MinimumRows are raised to it first, so 3
+			// gives 8. The uint arithmetic is unchecked, so 4294967295 wraps to 0.
+			uint bumperRows = (Math.Max( rows, V7Constants.MinimumRows ) + (V7Constants.BasePagedRows - 1))/
 									V7Constants.BasePagedRows;
 			return bumperRows * V7Constants.BasePagedRows;
 		}
@@ -375,9 +375,10 @@ namespace Privifen.V7000
 		/// <returns>Always returns valid paged column width.</returns>
 		public static UInt32 GetValidPagedColumns(UInt32 columns)
 		{
-			// This rounds up to a multiple of 4. For example, 13 gives 16. The same unchecked wrap
+			// This rounds up to a multiple of 4. For example, 17 gives 20, and counts below
+			// MinimumColumns are raised to it first, so 5 gives 16. The same unchecked wrap
 			// applies near UInt32.MaxValue.
-			uint bumperColumns = (columns + (V7Constants.BasePagedColumns - 1))/
+			uint bumperColumns = (Math.Max( columns, V7Constants.MinimumColumns ) + (V7Constants.BasePagedColumns - 1))/
 									V7Constants.BasePagedColumns;
 			return bumperColumns * V7Constants.BasePagedColumns;
 		}
