@@ -154,7 +154,7 @@ namespace Privifen.V7000.Tests
             saved.Configuration = new V7K_SII_Configuration { ComboBox1Label = "Away:", ComboBox2Label = "Us:", ComboBoxField = "Team", RequestCommand = 802 };
             saved.Formats = new[] { new V7K_SII_Format { Name = "Score", Fields = new[] {
                 new V7K_SII_Format_Field { Name = "Home" }, new V7K_SII_Format_Field { Name = "Period", Optional = true } } } };
-            saved.FieldParams = new[] { new V7K_SII_FieldParam { FieldIdentifier = "H", ControlSize = 3, ControlText = "Home score", MaxFieldLength = 2 } };
+            saved.FieldParams = new[] { new V7K_SII_FieldParam { FieldIdentifier = "H", ControlSize = 3, ControlText = "Home, score", MaxFieldLength = 2 } };
             saved.Save();
 
             var loaded = new V7K_StatsInterfaceIni { Filename = path };
@@ -164,7 +164,7 @@ namespace Privifen.V7000.Tests
             Assert.Equal("Score", Assert.Single(loaded.Formats).Name);
             Assert.Equal(new[] { "Home False", "Period True" }, loaded.Formats[0].Fields.Select(f => f.Name + " " + f.Optional));
             var p = Assert.Single(loaded.FieldParams);
-            Assert.Equal(new object[] { "H", 3, "Home score", 2 }, new object[] { p.FieldIdentifier, p.ControlSize, p.ControlText, p.MaxFieldLength });
+            Assert.Equal(new object[] { "H", 3, "Home, score", 2 }, new object[] { p.FieldIdentifier, p.ControlSize, p.ControlText, p.MaxFieldLength });
 
             var defaults = new V7K_StatsInterfaceIni { Filename = Path.Combine(dir, "none.ini") };
             defaults.Load();

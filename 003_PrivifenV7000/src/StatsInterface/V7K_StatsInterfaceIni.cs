@@ -174,10 +174,10 @@ namespace Privifen.V7000.StatsInterface
                     FieldParams[i].FieldIdentifier = values[0].Trim();
                     // Convert.ToInt32 throws on non-numeric text, which aborts the whole Load.
                     FieldParams[i].ControlSize = Convert.ToInt32(values[1].Trim());
-                    FieldParams[i].ControlText = values[2].Trim();
-                    // A comma inside ControlText would shift these positions, since the values are
-                    // split on every comma.
-                    FieldParams[i].MaxFieldLength = Convert.ToInt32(values[3].Trim());
+                    // ControlText may itself hold commas, so it takes every value between the
+                    // second and the last.
+                    FieldParams[i].ControlText = String.Join(",", values, 2, values.Length - 3).Trim();
+                    FieldParams[i].MaxFieldLength = Convert.ToInt32(values[values.Length - 1].Trim());
                 }
             }
         }
@@ -200,10 +200,10 @@ namespace Privifen.V7000.StatsInterface
             {
                 string fieldName = String.Format("Format{0}", i + 1);
                 StringBuilder strBuilder = new StringBuilder();
-                // A format with no fields is written as an empty line, so its name is not saved.
+                // A format with no fields is written as its name alone.
+                strBuilder.Append(Formats[i].Name);
                 if (Formats[i].Fields.Length > 0)
                 {
-                    strBuilder.Append(Formats[i].Name);
                     strBuilder.Append("\t");
 
                     for (int j = 0; j < Formats[i].Fields.Length; j++)
