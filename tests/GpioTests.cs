@@ -212,6 +212,21 @@ namespace Privifen.V7000.Tests
             Assert.Equal(new[] { "Input1=Set" }, rig.Seen);
         }
 
+        [Fact]
+        public void Si32_PortsWithEqualSettingsAreOneSetEntry()
+        {
+            var ports = new HashSet<GpiSI32Port> { new GpiSI32Port { Name = "COM3" }, new GpiSI32Port { Name = "COM3" } };
+            Assert.Single(ports);
+        }
+
+        [Fact]
+        public void Input_KeepsTheTriggeredStateWithNoHandler()
+        {
+            var input = new GeneralPurposeInput();
+            input.Trigger(GpiState.Set);
+            Assert.Equal(GpiState.Set, input.CurrentState);
+        }
+
         #endregion
 
         #region GpioPBus

@@ -70,16 +70,14 @@ namespace Privifen.V7000.GPIO
         /// <param name="state">The current state of the input.</param>
         public void Trigger(GpiState state)
         {
-            // The state is stored only when a handler is attached and the reported state differs
-            // from the stored one. With no handler attached, the stored state stays as it was, so
-            // the first Trigger after a handler is added compares against that older value.
-            // Reporting the same state twice raises the event only once.
-            if (Triggered != null && gpiState != state)
+            // The state is stored whenever the reported state differs from the stored one, even
+            // with no handler attached. Reporting the same state twice raises the event only once.
+            if (gpiState != state)
             {
                 gpiState = state;
                 // The event carries the newly stored state, so handlers see the same value that
                 // CurrentState now returns.
-                Triggered(this, new GpiEventArgs(state));
+                Triggered?.Invoke(this, new GpiEventArgs(state));
             }
         }
     }

@@ -333,7 +333,7 @@ namespace Privifen.V7000.GPIO
 
         public void Close()
         {
-            if (serialPort != null && serialPort.IsOpen)
+            if (serialPort != null)
             {
                 // A new delegate removes the handler because delegates with the same target and
                 // method compare equal.
@@ -364,7 +364,7 @@ namespace Privifen.V7000.GPIO
 
         public override int GetHashCode()
         {
-            Int32 hash = base.GetHashCode();
+            Int32 hash = 0;
 
             hash ^= this.portName.GetHashCode();
             hash ^= this.BaudRate.GetHashCode();
@@ -413,8 +413,7 @@ namespace Privifen.V7000.GPIO
 
         protected virtual void Dispose(Boolean disposing)
         {
-            // Disposing only closes the port, so calling it twice or on a never-opened port does
-            // nothing.
+            // Disposing only closes the port, so calling it twice or before Open does nothing.
             Close();
         }
 
