@@ -213,10 +213,14 @@ namespace Privifen.V7000.Tests
         }
 
         [Fact]
-        public void Si32_PortsWithEqualSettingsAreOneSetEntry()
+        public void PortsWithEqualSettingsAreOneSetEntry()
         {
             var ports = new HashSet<GpiSI32Port> { new GpiSI32Port { Name = "COM3" }, new GpiSI32Port { Name = "COM3" } };
             Assert.Single(ports);
+            // A bus's transport plays no part in equality.
+            using (var a = GpioPBus.CreateUdpPBus("sign-7", FtpServer.FreeTcpPort()))
+            using (var b = GpioPBus.CreateUdpPBus("sign-7", FtpServer.FreeTcpPort()))
+                Assert.Single(new HashSet<GpioPBus> { a, b });
         }
 
         [Fact]

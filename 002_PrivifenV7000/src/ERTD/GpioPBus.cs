@@ -354,6 +354,14 @@ namespace Privifen.V7000.ERTD
         }
 
         /// <summary>
+        /// Hashes the name and the two addresses that Equals compares, so equal buses hash alike.
+        /// </summary>
+        public override int GetHashCode()
+        {
+            return Name.GetHashCode() ^ InputAddress ^ OutputAddressMask;
+        }
+
+        /// <summary>
         /// Initializes a new instance of the <see cref="GpioPBus"/> class with serialized data.
         /// </summary>
         /// <param name="info">
