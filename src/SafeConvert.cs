@@ -65,7 +65,7 @@ namespace Privifen.V7000
 				{
 					return ( ( IConvertible ) value ).ToBoolean( null );
 				}
-				int num;
+				int intValue;
 				// The text is trimmed so that " yes " still matches the tokens below.
 				String stringValue = value.ToString().Trim();
 				// Y, YES, T and TRUE are matched without regard to case. Any other word is not
@@ -88,9 +88,9 @@ namespace Privifen.V7000
 				}
 				// Integer text gives true when non-zero, such as "2". "0" drops through to the
 				// final false.
-				if ( Int32.TryParse( stringValue, out num ) )
+				if ( Int32.TryParse( stringValue, out intValue ) )
 				{
-					if ( num != 0 )
+					if ( intValue != 0 )
 					{
 						return true;
 					}
