@@ -248,8 +248,7 @@ namespace Privifen.V7000
 			// The enum's numeric value is used directly as the table index, so the table order
 			// must match the enum numbering. The table names every colour below Maximum; Maximum
 			// or any other value past the end of the table throws IndexOutOfRangeException.
-			int color = Convert.ToInt32(ColorTech, System.Globalization.CultureInfo.InvariantCulture);
-			return V7_COLOR_STR_LUT[color];
+			return V7_COLOR_STR_LUT[Convert.ToInt32(ColorTech, System.Globalization.CultureInfo.InvariantCulture)];
 		}
 
 		/// <summary>
