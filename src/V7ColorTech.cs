@@ -18,7 +18,7 @@ namespace Privifen.V7000
 		public static bool IsSignColorValid(int color)
 		{
 			// Values 0 through 19 inclusive are accepted.
-			return (color >= 0 && color < 20);
+			return (color >= 0 && color < (int)V7_SIGN_COLOR.Maximum);
 		}
 
 		/// <summary>
