@@ -142,7 +142,7 @@ namespace Privifen.V7000.ERTD
 					int packetLength = item.PacketLength;
 
 					// reset buffer if STX is found and buffer is full (previous msg timed out)
-					if (rxByte == (byte)'\x16' && !(buffer.Count < packetLength ))
+					if (rxByte == (byte)ERTD_Protocol_Formater.ErtdCtrlCodes.SYN && !(buffer.Count < packetLength ))
 					{
 						buffer.Clear();
 						packetLength = 0;
@@ -161,7 +161,7 @@ namespace Privifen.V7000.ERTD
                             // Resetting here means the next 0x16 clears the buffer and starts a
                             // new packet, whether or not this one passed its checks.
                             item.PacketLength = 0;
-							if (rxByte == (byte)'\x17')
+							if (rxByte == (byte)ERTD_Protocol_Formater.ErtdCtrlCodes.ETB)
 							{
 								var data = buffer.ToArray();
 								// Verify packet contents
@@ -1395,7 +1395,7 @@ namespace Privifen.V7000.ERTD
 
             for (; start < (RxData.Length - 3); start++)
             {
-                if (RxData[start] == 0x02)
+                if (RxData[start] == (byte)ERTD_Protocol_Formater.ErtdCtrlCodes.STX)
                 {
                     start++; //Go 1 past STX  
                     break;
@@ -1414,7 +1414,7 @@ namespace Privifen.V7000.ERTD
 
             for (; end < (RxData.Length - 3); end++)
             {
-                if (RxData[end] == 0x04)
+                if (RxData[end] == (byte)ERTD_Protocol_Formater.ErtdCtrlCodes.EOT)
                 {
                     break;
                 }
