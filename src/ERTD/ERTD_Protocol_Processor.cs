@@ -178,8 +178,8 @@ namespace Privifen.V7000.ERTD
 									// The two ASCII hex characters sit just before the final 0x17.
 									// Text that will not parse should give a value that does not
 									// match, so the packet is dropped without raising an event.
-									string calcChecksum = Encoding.ASCII.GetString(data, data.Length-3, 2);
-									int checksum = SafeConvert.ToInt32(calcChecksum, NumberStyles.HexNumber);
+									string checksumText = Encoding.ASCII.GetString(data, data.Length-3, 2);
+									int checksum = SafeConvert.ToInt32(checksumText, NumberStyles.HexNumber);
 
 									if (checksum == (sum & 0xFF))
 									{
