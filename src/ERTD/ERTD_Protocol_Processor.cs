@@ -824,10 +824,10 @@ namespace Privifen.V7000.ERTD
             evtArgs.CommandID       = _CommandID;
             evtArgs.SignNumber      = GetSignNumber(RxData);
             evtArgs.WindowNumber    = GetUInt(RxData, 15, 2);
-            string str              = Encoding.GetString(RxData, 17, 1).ToUpper(CultureInfo.InvariantCulture);
+            string commandLetter    = Encoding.GetString(RxData, 17, 1).ToUpper(CultureInfo.InvariantCulture);
             // The single command letter is upper-cased, and its character code is taken directly
             // as the enum value.
-            evtArgs.Command         = (ErtdWindowCmds)(short)Convert.ToChar(str.Substring(0, 1), CultureInfo.InvariantCulture);
+            evtArgs.Command         = (ErtdWindowCmds)(short)Convert.ToChar(commandLetter.Substring(0, 1), CultureInfo.InvariantCulture);
 
             // Row and column are optional six-digit signed fields, read only when the packet is
             // long enough.
@@ -969,8 +969,8 @@ namespace Privifen.V7000.ERTD
             evtArgs.CommandID = _CommandID;
             evtArgs.SignNumber = GetSignNumber(RxData);
             evtArgs.WindowNumber = GetUInt(RxData, 15, 2);
-            string str = Encoding.GetString(RxData, 17, 1).ToUpper(CultureInfo.InvariantCulture);
-            evtArgs.Command = (ErtdWindowCmds)(short)Convert.ToChar(str.Substring(0, 1), CultureInfo.InvariantCulture);
+            string commandLetter = Encoding.GetString(RxData, 17, 1).ToUpper(CultureInfo.InvariantCulture);
+            evtArgs.Command = (ErtdWindowCmds)(short)Convert.ToChar(commandLetter.Substring(0, 1), CultureInfo.InvariantCulture);
 
             if (RxData.Length > 27)
             {
