@@ -745,24 +745,24 @@ namespace Privifen.V7000.ERTD
         /// <returns>Returns true if the compared properties are the same for both ERTD instances, otherwise false is returned.</returns>
         public override bool Equals(object obj)
         {
-            ERTD_Base dot = obj as ERTD_Base;
-            if (dot == null)
+            ERTD_Base other = obj as ERTD_Base;
+            if (other == null)
                 return false;
             // ConnectionInfo and ConnectionInfoFormat are compared with instance Equals, so both
             // must be non-null on this instance. Description may be null on either side, and two
             // nulls count as equal.
-            if (!ConnectionInfo.Equals(dot.ConnectionInfo))
+            if (!ConnectionInfo.Equals(other.ConnectionInfo))
                 return false;
-            if (!ConnectionInfoFormat.Equals(dot.ConnectionInfoFormat))
+            if (!ConnectionInfoFormat.Equals(other.ConnectionInfoFormat))
                 return false;
-            if (Description != null || dot.Description != null)
+            if (Description != null || other.Description != null)
             {
-                if (Description == null || dot.Description == null)
+                if (Description == null || other.Description == null)
                     return false;
-                if (!Description.Equals(dot.Description))
+                if (!Description.Equals(other.Description))
                     return false;
             }
-            if (!MaxPacketSize.Equals(dot.MaxPacketSize))
+            if (!MaxPacketSize.Equals(other.MaxPacketSize))
                 return false;
             return true;
         }
