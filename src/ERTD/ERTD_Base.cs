@@ -496,7 +496,7 @@ namespace Privifen.V7000.ERTD
                 throw new ArgumentNullException("data");
             // 24 bytes of each packet are held back from the data. With the default MaxPacketSize
             // of 65536, each chunk holds up to 65512 characters.
-            uint maxPacket = (uint)(MaxPacketSize - 24);
+            uint maxPacket = MaxPacketSize - 24;
             if (data.Length > maxPacket)
             {
                 // Example: 150000 characters at offset 0 are sent as chunks at offsets 0, 65512
@@ -545,7 +545,7 @@ namespace Privifen.V7000.ERTD
             // The space left after the 24 bytes is halved, giving two bytes per character. With
             // 65536 the chunk size is 32756 characters. Offsets still advance by the character
             // index i.
-            uint maxPacket = (uint)(MaxPacketSize - 24) / 2;
+            uint maxPacket = (MaxPacketSize - 24) / 2;
             if (data.Length > maxPacket)
             {
                 for (uint i = 0; i < data.Length; i += maxPacket)
