@@ -1051,17 +1051,17 @@ namespace Privifen.V7000.ERTD
             {
                 // Clears each field before disposing it, so IsOpen stops reporting open once
                 // disposal starts.
-                var goTemp = watcher;
-                if (goTemp != null)
+                var oldWatcher = watcher;
+                if (oldWatcher != null)
                 {
                     watcher = null;
-                    goTemp.Dispose();
+                    oldWatcher.Dispose();
                 }
-                var goTemp2 = timer;
-                if (goTemp2 != null)
+                var oldTimer = timer;
+                if (oldTimer != null)
                 {
                     timer = null;
-                    goTemp2.Dispose();
+                    oldTimer.Dispose();
                 }
             }
             base.Dispose(disposing);
