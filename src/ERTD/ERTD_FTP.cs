@@ -70,7 +70,7 @@ namespace Privifen.V7000.ERTD
 
             // Destination file format: ftp://ftp.yourdomain.tld/path/to/file/filename.*
 
-            uploads = uploads.ContinueWith((state) =>
+            uploads = uploads.ContinueWith((previous) =>
             {
                 try
                 {
@@ -141,7 +141,7 @@ namespace Privifen.V7000.ERTD
 
             // Destination file format: ftp://ftp.yourdomain.tld/path/to/file/filename.*
 
-            uploads = uploads.ContinueWith((state) =>
+            uploads = uploads.ContinueWith((previous) =>
             {
                 try
                 {
