@@ -223,8 +223,7 @@ namespace Privifen.V7000.ERTD
             // same as level 15.
             if (dimmingLevel >= 0 && dimmingLevel < 16)
             {
-                byte nDimmingValue = (byte)(bIntensityTable[(int)dimmingLevel] & 0x1D);
-                return nDimmingValue;
+                return (byte)(bIntensityTable[dimmingLevel] & 0x1D);
             }
             else
                 return 0;
