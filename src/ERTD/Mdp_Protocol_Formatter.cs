@@ -264,27 +264,27 @@ namespace Privifen.V7000.ERTD
         private byte[] EncodeString(string text)
         {
             //buffer for text (255 characters);
-            List<byte> buffeto = new List<byte>(text.Length + 1);
+            List<byte> digits = new List<byte>(text.Length + 1);
             foreach (char c in text)
             {
-                byte align;
-                bool to = false;
-                if (EncodeDigit(c, to, out align))
+                byte digit;
+                bool hSeg = false;
+                if (EncodeDigit(c, hSeg, out digit))
                 {
-                    buffeto.Add(align);
+                    digits.Add(digit);
                 }
                 else
                 {
-                    buffeto.Add(0x00);
+                    digits.Add(0x00);
                 }
                 // Stops at 254 encoded digits, so with the control byte the payload is at most
                 // 255 bytes, which fits the length byte in FormatMdpData.
-                if (!(buffeto.Count < 0xFE))
+                if (!(digits.Count < 0xFE))
                 {
                     break;
                 }
             }
-            return buffeto.ToArray();
+            return digits.ToArray();
         }
 
         private byte UpdateControlByte(BufferDestinations destination, UpdateMode mode)
