@@ -243,7 +243,7 @@ namespace Privifen.V7000.ERTD
                 // Pads to the next tab stop, e.g. with TabSize 8 and 13 characters on the line, 3
                 // spaces are added to reach 16. At an exact tab stop a full 8 spaces are added,
                 // and the spaces are dropped once the line is full.
-                int SpacesToPad = (int)(this.TabSize) - ((this.CurrentLineLength) % (int)(this.TabSize));
+                int SpacesToPad = this.TabSize - ((this.CurrentLineLength) % this.TabSize);
                 for (int i = 0; i < SpacesToPad; i++)
                     this.AddRxData(' ');
             }
