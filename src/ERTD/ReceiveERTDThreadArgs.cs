@@ -38,7 +38,7 @@ namespace Privifen.V7000.ERTD
             {
             StringBuilder sb = new StringBuilder();
             sb.AppendFormat("Source='{0}' Buffer=", source);
-            int max = 0;
+            int printed = 0;
 
             // Start + Count must stay within ErtdBuffer, or indexing throws. With Count 0 only the
             // source is printed.
@@ -48,7 +48,7 @@ namespace Privifen.V7000.ERTD
                 sb.Append(" ");
                 // The counter is incremented before the test, so at most 33 bytes are printed
                 // before "..." is appended.
-                if (++max > 32)
+                if (++printed > 32)
                     {
                     sb.Append("...");
                     break;
