@@ -133,13 +133,13 @@ namespace Privifen.V7000.GPIO
 
             try
             {
-                Int32 bytesRead = port.BytesToRead;
-                if (bytesRead > 0)
+                Int32 bytesToRead = port.BytesToRead;
+                if (bytesToRead > 0)
                 {
-                    Byte[] dataBytes = new Byte[bytesRead];
-                    Int32 BytesRead = port.Read(dataBytes, 0, bytesRead);
+                    Byte[] dataBytes = new Byte[bytesToRead];
+                    Int32 bytesRead = port.Read(dataBytes, 0, bytesToRead);
 
-                    ReceiveData(dataBytes, 0, BytesRead);
+                    ReceiveData(dataBytes, 0, bytesRead);
                 }
             }
             catch (Exception)
