@@ -188,10 +188,10 @@ namespace Privifen.V7000.ITF
                 string[] parts = it.Name.Split('.');
 				if( (parts != null) 
                     && (parts.Length == 4)
-                    && ((string)parts[0]).Equals("T", StringComparison.OrdinalIgnoreCase) 
-                    && ((string)parts[1]).Equals(strTable, StringComparison.OrdinalIgnoreCase) 
-					&& Convert.ToInt32((string)parts[2]) == nRow
-					&& ((string)parts[3]).Equals(strColumn, StringComparison.OrdinalIgnoreCase) 
+                    && parts[0].Equals("T", StringComparison.OrdinalIgnoreCase) 
+                    && parts[1].Equals(strTable, StringComparison.OrdinalIgnoreCase) 
+					&& Convert.ToInt32(parts[2]) == nRow
+					&& parts[3].Equals(strColumn, StringComparison.OrdinalIgnoreCase) 
 					)
 				{	// found a match
 					return it;
@@ -235,15 +235,15 @@ namespace Privifen.V7000.ITF
                 string[] parts = it.Name.Split('.');
                 if ((parts != null)
                     && (parts.Length == 4)
-                    && ((string)parts[0]).Equals("T", StringComparison.OrdinalIgnoreCase) 
-                    && ((string)parts[1]).Equals(strTable, StringComparison.OrdinalIgnoreCase) 
+                    && parts[0].Equals("T", StringComparison.OrdinalIgnoreCase) 
+                    && parts[1].Equals(strTable, StringComparison.OrdinalIgnoreCase) 
                     )
 				{   // found a matching table
                     if (szRows == null || szRows.Length < 1)
                     {
-                        szRows = ((string)parts[2]);
+                        szRows = parts[2];
                     }
-                    if (szRows != ((string)parts[2]))
+                    if (szRows != parts[2])
                     {   // found - no need to look further
                         break;
                     }
