@@ -207,9 +207,9 @@ namespace Privifen.V7000.ITF
                 {
                     UpdatedStart = offset;
                 }
-                if (((uint)offset + (uint)data.Length) > UpdatedEnd)
+                if ((offset + (uint)data.Length) > UpdatedEnd)
                 {
-                    UpdatedEnd = (uint)offset + (uint)data.Length;
+                    UpdatedEnd = offset + (uint)data.Length;
                 }
                 // The event is raised while the lock is held, so handlers run inside the lock.
                 var handler = UpdateDataEvent;
