@@ -132,9 +132,9 @@ namespace Privifen.V7000.StatsInterface
             for (int i = 0; i < formatCount; i++)
             {
                 Formats[i] = new V7K_SII_Format();
-                string fieldName = String.Format("Format{0}", i + 1);
+                string formatKey = String.Format("Format{0}", i + 1);
                 // Entries are 1-based in the file, so index i reads key Format{i+1}.
-                string[] values = iniFile.ReadString(c_Formats, fieldName).Split('\t');
+                string[] values = iniFile.ReadString(c_Formats, formatKey).Split('\t');
                 // Split always returns at least one element, so this always holds; an empty line
                 // gives a format with an empty name and no fields.
                 if (values.Length > 0)
@@ -198,7 +198,7 @@ namespace Privifen.V7000.StatsInterface
             iniFile.Write(c_Formats, "Count", Formats.Length);
             for (int i = 0; i < Formats.Length; i++)
             {
-                string fieldName = String.Format("Format{0}", i + 1);
+                string formatKey = String.Format("Format{0}", i + 1);
                 StringBuilder strBuilder = new StringBuilder();
                 // A format with no fields is written as its name alone.
                 strBuilder.Append(Formats[i].Name);
@@ -220,7 +220,7 @@ namespace Privifen.V7000.StatsInterface
                         strBuilder.Append("\t");
                     }
                 }
-                iniFile.Write(c_Formats, fieldName, strBuilder.ToString());
+                iniFile.Write(c_Formats, formatKey, strBuilder.ToString());
             }
             
 
