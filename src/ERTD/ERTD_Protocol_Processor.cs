@@ -141,7 +141,7 @@ namespace Privifen.V7000.ERTD
 					var buffer = item.Data;
 					int packetLength = item.PacketLength;
 
-					// reset buffer if STX is found and buffer is full (previous msg timed out)
+					// reset buffer if SYN is found and buffer is full (previous msg timed out)
 					if (rxByte == (byte)ERTD_Protocol_Formater.ErtdCtrlCodes.SYN && !(buffer.Count < packetLength ))
 					{
 						buffer.Clear();
