@@ -79,7 +79,7 @@ namespace Privifen.V7000.ERTD
                     {
                         #region NETWORK-508 HTTPRequestCache related changes
 
-                        // Set the Credential Cache on the NetWorkClient object based on default application cache credentials.
+                        // Set the Credential Cache on the WebClient object based on default application cache credentials.
                         FtpWebClient.CachePolicy = new HttpRequestCachePolicy(HttpRequestCacheLevel.NoCacheNoStore);
 
                         // DefaultWebProxy is shared by the whole process, so setting its
@@ -150,7 +150,7 @@ namespace Privifen.V7000.ERTD
                     {
                         #region NETWORK-508 HTTPRequestCache related changes
 
-                        // Set the Credential Cache on the NetWorkClient object based on default application cache credentials.
+                        // Set the Credential Cache on the WebClient object based on default application cache credentials.
                         FtpWebClient.CachePolicy = new HttpRequestCachePolicy(HttpRequestCacheLevel.NoCacheNoStore);
 
                         IWebProxy proxy = WebRequest.DefaultWebProxy;
@@ -203,7 +203,7 @@ namespace Privifen.V7000.ERTD
             {
                 #region NETWORK-508 HTTPRequestCache related changes
 
-                // Set the Credential Cache on the NetWorkClient object based on default application cache credentials.
+                // Set the Credential Cache on the WebClient object based on default application cache credentials.
                 byte[] bBuffer = ReadWebClientFileAsBytes();
 
                 // Passes the whole buffer from offset 0; an empty remote file arrives here as a
@@ -315,7 +315,7 @@ namespace Privifen.V7000.ERTD
 
                 #region NETWORK-508 HTTPRequestCache related changes
 
-                // Set the Credential Cache on the NetWorkClient object based on default application cache credentials.
+                // Set the Credential Cache on the WebClient object based on default application cache credentials.
                 FtpWebClient.CachePolicy = new HttpRequestCachePolicy(HttpRequestCacheLevel.NoCacheNoStore);
 
                 IWebProxy proxy = WebRequest.DefaultWebProxy;
