@@ -696,7 +696,7 @@ namespace Privifen.V7000
 		#endregion
 
 		#region RGB32KDibColor = 13
-		//Double word, uppper 16 bits= ้dot 0 of pixel, Lower 16 bits = dot 1
+		//Double word, uppper 16 bits= dot 0 of pixel, Lower 16 bits = dot 1
 		//Each dot is 5/5/5/1: R/G/B/Function.  All pixels are composite
 		RGB32KDibColor,
 		#endregion

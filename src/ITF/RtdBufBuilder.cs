@@ -140,7 +140,7 @@ namespace Privifen.V7000.ITF
                         // Extra padding goes to the right; "AB" in a length 5 field pads left to 3
                         // then right to 5: " AB  ".
                         newText = data.PadLeft((item.Length - data.Length) / 2 + data.Length, ' ');
-                        newText = newText.PadRight(item.Length, ' '); ;
+                        newText = newText.PadRight(item.Length, ' ');
                     }
                     else
                     {

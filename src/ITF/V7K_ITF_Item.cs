@@ -62,7 +62,7 @@ namespace Privifen.V7000.ITF
                         break;
                     case "R":
                        itemJustify = JustifyRight;
-                        break; ;
+                        break;
                     default:
                         itemJustify = JustifyNone;
                         break;
